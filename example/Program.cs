@@ -57,6 +57,7 @@ namespace Example
                 return base.ProcessCmdKey(ref msg, keyData);
 
             _browser.Navigate(direction);
+            _browser.Invalidate();
             return true;
         }
 

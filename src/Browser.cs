@@ -266,9 +266,8 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
                 // different value.
                 if (_selection == value) return;
 
-                // A value that is not in the current list is ignored, and so is null when the list
-                // holds no null entry.
-                if (!_content.Contains(value)) return;
+                // A value that is not in the current list is ignored. Null clears the selection.
+                if (value != null && !_content.Contains(value)) return;
 
                 _selection = value;
 
@@ -287,10 +286,13 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
                     _selectedIndex = 0;
                 }
 
-                // Raised only when the selection really changes, on whichever thread made the
-                // change. This includes the background reload thread.
+                // Raised only when the selection really changes, and always on the UI thread. A
+                // change made by the background reload is handed over through BeginInvoke.
                 if (SelectionChanged != null)
-                    SelectionChanged(this, _selection);
+                    if (InvokeRequired)
+                        BeginInvoke(SelectionChanged, this, _selection);
+                    else
+                        SelectionChanged(this, _selection);
             }
         }
 
@@ -600,6 +602,7 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
             Graphics graphics = CreateGraphics();
             graphics.Clear(Color.Gray);
             DrawWorkingString(graphics);
+            graphics.Dispose();
         }
 
 
@@ -654,11 +657,11 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
             rc.Width = rcHeader.Width - _WidthDate - _WidthSize;
 
             if (!_busy)
-                graphics.FillRectangle(new SolidBrush(Color.WhiteSmoke), rc);
+                graphics.FillRectangle(Brushes.WhiteSmoke, rc);
 
             // Header height for one row: (13 + 2) * 1 + 2 = 17 with a line height of 13.
             rcHeader.Height = (_lineHeight + _Spacing) * _rowsHeader + _Spacing;
-            graphics.FillRectangle(new SolidBrush(Color.LightGray), rcHeader);
+            graphics.FillRectangle(Brushes.LightGray, rcHeader);
 
             graphics.DrawLine(_silverPen, rcHeader.Left, rcHeader.Bottom, rcHeader.Right - 1, rcHeader.Bottom);
 
@@ -773,8 +776,8 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
                                 }
 
                                 // Removes the extension plus one separator character. With
-                                // extension "pnt", "job.pnt" shows as "job".
-                                graphics.DrawString(fi.Name.Substring(0, fi.Name.Length - filter.Extension.Length - 1),
+                                // extension "pnt", "job.pnt" shows as "job", and "pnt" as nothing.
+                                graphics.DrawString(fi.Name.Substring(0, System.Math.Max(0, fi.Name.Length - filter.Extension.Length - 1)),
                                     Font, _blackBrush, rc);
                                 break;
                             }
@@ -835,6 +838,9 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
+            // Once browsing, the rows that fit are worked out again as in SetFileServices.
+            _visibleLines = (ClientRectangle.Height - (_lineHeight + 2 * _Spacing)) / (_lineHeight + 2 * _Spacing);
+            if (_fileServices != null) SetVisibleIndexes(_firstVisibleIndex);
             Invalidate();
         }
         #endregion
@@ -846,6 +852,8 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
         /// <param name="direction">The direction.</param>
         public void Navigate(NavigationDirection direction)
         {
+            // Like ClearContent, waits for a running reload to finish filling the list.
+            lock (_content)
             switch (direction)
             {
                 #region Enter
@@ -1084,6 +1092,8 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
             {
                 components.Dispose();
             }
+            if (disposing)
+                ResourceManager.Instance.LanguageChanged -= new Handler<ResourceManager, Language>(Instance_LanguageChanged);
             base.Dispose(disposing);
         }
 

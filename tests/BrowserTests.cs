@@ -129,9 +129,12 @@ namespace BrowserTests
         public void ListsTheRootSortedWithFoldersFirstAndTheFirstRowSelected()
         {
             Make("b.txt", "A.txt", "zdir/", "Cdir/");
+            List<int> threads = new List<int>();
+            _browser.SelectionChanged += delegate { threads.Add(Thread.CurrentThread.ManagedThreadId); };
             Open();
 
             Assert.Equal("Cdir", _browser.Selection.Name);
+            Assert.Equal(new[] { Thread.CurrentThread.ManagedThreadId }, threads);
             Assert.Equal(new[] { "Cdir", "zdir", "A.txt", "b.txt" }, Names());
         }
 
@@ -261,7 +264,10 @@ namespace BrowserTests
             Assert.True(top > 0);
             Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(0, 0).ToArgb());
             _browser.Navigate(NavigationDirection.Bottom);
-            Assert.True(SelectedRowTop(bitmap) > top);
+            int bottom = SelectedRowTop(bitmap);
+            Assert.True(bottom > top);
+            _form.ClientSize = new Size(300, 400);
+            Assert.True(SelectedRowTop(new Bitmap(300, 400)) > bottom);
 
             _browser.Border = false;
             SelectedRowTop(bitmap);
