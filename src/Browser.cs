@@ -81,7 +81,7 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
         /// Raised on the UI thread after each background reload has finished and the control has
         /// been repainted.
         /// </summary>
-        internal event Handler<Browser> RefeshOrdered;
+        internal event Handler<Browser> RefreshOrdered;
         #endregion
 
         #region private constants
@@ -569,8 +569,8 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
 
             try
             {
-                if (RefeshOrdered != null)
-                    RefeshOrdered(this);
+                if (RefreshOrdered != null)
+                    RefreshOrdered(this);
             }
             catch (System.Exception e)
             {

@@ -60,7 +60,7 @@ namespace BrowserTests
         {
             bool done = false;
             Handler<Browser> handler = delegate { done = true; };
-            _browser.RefeshOrdered += handler;
+            _browser.RefreshOrdered += handler;
             action();
             DateTime until = DateTime.Now.AddSeconds(10);
             while (!done && DateTime.Now < until)
@@ -68,7 +68,7 @@ namespace BrowserTests
                 Application.DoEvents();
                 Thread.Sleep(5);
             }
-            _browser.RefeshOrdered -= handler;
+            _browser.RefreshOrdered -= handler;
             Assert.True(done);
         }
 
