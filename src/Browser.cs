@@ -723,8 +723,7 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
             // The last index is exclusive.
             for (int i = _firstVisibleIndex; i < _lastVisibleIndex; i++)
             {
-                FileInfo fi = null;
-                fi = _content[i];
+                FileInfo fi = _content[i];
 
                 if (fi != null)
                 {
