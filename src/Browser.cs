@@ -674,27 +674,27 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
             rc.Width -= 2 * _Spacing;
             graphics.DrawString(_labelName, Font, _blackBrush, rc);
 
-            Rectangle rc2 = rcHeader;
-            rc2.X = rcHeader.Left + (rcHeader.Width - _WidthDate - _WidthSize);
-            rc2.Width = _WidthSize;
-            graphics.DrawLine(_silverPen, rc2.Right, rc2.Top + 4, rc2.Right, rc2.Bottom - 4);
-            rc2.Y += _Spacing;
-            rc2.Height -= 2 * _Spacing;
-            rc2.X += _Spacing;
-            rc2.Width -= 2 * _Spacing;
+            Rectangle rcSize = rcHeader;
+            rcSize.X = rcHeader.Left + (rcHeader.Width - _WidthDate - _WidthSize);
+            rcSize.Width = _WidthSize;
+            graphics.DrawLine(_silverPen, rcSize.Right, rcSize.Top + 4, rcSize.Right, rcSize.Bottom - 4);
+            rcSize.Y += _Spacing;
+            rcSize.Height -= 2 * _Spacing;
+            rcSize.X += _Spacing;
+            rcSize.Width -= 2 * _Spacing;
 
-            graphics.DrawString(_labelSize, Font, _blackBrush, rc2, _formatRightAlign);
+            graphics.DrawString(_labelSize, Font, _blackBrush, rcSize, _formatRightAlign);
 
-            Rectangle rc3 = rcHeader;
-            rc3.X = rcHeader.Left + rcHeader.Width - _WidthDate;
-            rc3.Width = _WidthDate;
-            rc3.Y += _Spacing;
-            rc3.Height -= 2 * _Spacing;
-            rc3.X += _Spacing;
+            Rectangle rcDate = rcHeader;
+            rcDate.X = rcHeader.Left + rcHeader.Width - _WidthDate;
+            rcDate.Width = _WidthDate;
+            rcDate.Y += _Spacing;
+            rcDate.Height -= 2 * _Spacing;
+            rcDate.X += _Spacing;
             // The date column runs to the right edge of the client area, not a fixed 80 pixels.
-            rc3.Width = rcClient.Width - rc3.Left;
+            rcDate.Width = rcClient.Width - rcDate.Left;
 
-            graphics.DrawString(_labelDate, Font, _blackBrush, rc3, _formatRightAlign);
+            graphics.DrawString(_labelDate, Font, _blackBrush, rcDate, _formatRightAlign);
 
             // The name rectangle is split into an icon box and the text to its right. Both start
             // at header height and are moved down one row pitch before each row is drawn.
@@ -729,8 +729,8 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
                 {
                     rcIcon.Y += _lineHeight + 2 * _Spacing;
                     rc.Y += _lineHeight + 2 * _Spacing;
-                    rc2.Y += _lineHeight + 2 * _Spacing;
-                    rc3.Y += _lineHeight + 2 * _Spacing;
+                    rcSize.Y += _lineHeight + 2 * _Spacing;
+                    rcDate.Y += _lineHeight + 2 * _Spacing;
                     // Rows below the control's height are not drawn.
                     if (rcIcon.Top > Height) return;
 
@@ -796,19 +796,19 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
                         // "1024", and 1536 shows "1k".
                         if (fi.Size > 1024 * 1024 * 1024)
                         {
-                            graphics.DrawString((fi.Size >> 30).ToString() + "G", Font, _blackBrush, rc2, _formatRightAlign);
+                            graphics.DrawString((fi.Size >> 30).ToString() + "G", Font, _blackBrush, rcSize, _formatRightAlign);
                         }
                         else if (fi.Size > 1024 * 1024)
                         {
-                            graphics.DrawString((fi.Size >> 20).ToString() + "M", Font, _blackBrush, rc2, _formatRightAlign);
+                            graphics.DrawString((fi.Size >> 20).ToString() + "M", Font, _blackBrush, rcSize, _formatRightAlign);
                         }
                         else if (fi.Size > 1024)
                         {
-                            graphics.DrawString((fi.Size >> 10).ToString() + "k", Font, _blackBrush, rc2, _formatRightAlign);
+                            graphics.DrawString((fi.Size >> 10).ToString() + "k", Font, _blackBrush, rcSize, _formatRightAlign);
                         }
                         else
                         {
-                            graphics.DrawString(fi.Size.ToString(), Font, _blackBrush, rc2, _formatRightAlign);
+                            graphics.DrawString(fi.Size.ToString(), Font, _blackBrush, rcSize, _formatRightAlign);
                         }
                     }
 
@@ -820,9 +820,9 @@ namespace DRAVEVIO.Robotics.Paint.Controls.IO.FileServices
                         if (fi.LastModified.Year == now.Year &&
                             fi.LastModified.Month == now.Month &&
                             fi.LastModified.Day == now.Day)
-                            graphics.DrawString(fi.LastModified.ToString("HH:mm"), Font, _blackBrush, rc3, _formatRightAlign);
+                            graphics.DrawString(fi.LastModified.ToString("HH:mm"), Font, _blackBrush, rcDate, _formatRightAlign);
                         else
-                            graphics.DrawString(fi.LastModified.ToString("yyyy-MM-dd"), Font, _blackBrush, rc3, _formatRightAlign);
+                            graphics.DrawString(fi.LastModified.ToString("yyyy-MM-dd"), Font, _blackBrush, rcDate, _formatRightAlign);
                     }
                 }
             }
